@@ -1,7 +1,0 @@
-using System.Windows;
-
-namespace Blenders;
-
-public partial class App : Application
-{
-}
