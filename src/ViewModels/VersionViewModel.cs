@@ -46,4 +46,20 @@ public class VersionViewModel : ViewModelBase
     }
 
     public ObservableCollection<ProjectViewModel> Projects { get; }
+
+    /// <summary>Añade el proyecto a la columna y a su modelo.</summary>
+    public void Add(ProjectViewModel project)
+    {
+        Model.Projects.Add(project.Model);
+        project.Owner = this;
+        Projects.Add(project);
+    }
+
+    /// <summary>Quita el proyecto de la columna y de su modelo.</summary>
+    public void Remove(ProjectViewModel project)
+    {
+        Model.Projects.Remove(project.Model);
+        Projects.Remove(project);
+        project.Owner = null;
+    }
 }
