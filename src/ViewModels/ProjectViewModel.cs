@@ -46,6 +46,7 @@ public class ProjectViewModel : ViewModelBase
             OnPropertyChanged(nameof(Path));
             OnPropertyChanged(nameof(Folder));
             OnPropertyChanged(nameof(Exists));
+            OnPropertyChanged(nameof(Tooltip));
             RefreshSavedVersion(false);
         }
     }

@@ -61,5 +61,6 @@ public class ProjectViewModelTests
         project.Path = TempFiles.Blend("BLENDER_v293");
         Assert.Equal("2.93", project.SavedVersionLabel);
         Assert.Contains(nameof(ProjectViewModel.SavedVersionLabel), changed);
+        Assert.Contains(nameof(ProjectViewModel.Tooltip), changed);
     }
 }
