@@ -54,7 +54,7 @@ public sealed record BlendVersion(int Major, int Minor) : IComparable<BlendVersi
         string header;
         try
         {
-            if (!File.Exists(path)) return null;
+            // Un archivo que no existe cae en el catch como cualquier otro que no se puede abrir.
             using var stream = File.OpenRead(path);
             var bytes = new byte[17];
             header = Encoding.ASCII.GetString(bytes, 0, stream.ReadAtLeast(bytes, bytes.Length, false));
