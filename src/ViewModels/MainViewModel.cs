@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -97,7 +98,17 @@ public class MainViewModel : ViewModelBase
             project.RefreshSavedVersion(true);
             process.Dispose();
         };
-        process.Start();
+        try
+        {
+            process.Start();
+        }
+        catch (Win32Exception)
+        {
+            // El ejecutable de la versión se movió o se desinstaló: el proyecto no se abrió.
+            process.Dispose();
+            return;
+        }
+
         project.LastOpened = DateTime.Now;
         Save();
     }

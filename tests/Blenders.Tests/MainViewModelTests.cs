@@ -54,11 +54,15 @@ public class MainViewModelTests
     public void OpenStartsTheOwnersBlenderAndRereadsTheHeaderWhenItExits()
     {
         var stub = Path.Combine(RepositoryRoot(), "stubs", "blender");
-        var main = Main(Version("4.2", stub, Project("Escena", TempFiles.Blend("BLENDER_v293")), Project("Perdido", "/no/such.blend")));
-        var (project, missing) = (main.Versions[0].Projects[0], main.Versions[0].Projects[1]);
+        var main = Main(Version("4.2", stub, Project("Escena", TempFiles.Blend("BLENDER_v293")), Project("Perdido", "/no/such.blend")),
+            Version("4.1", Path.Combine(TempFiles.Folder, "moved", "blender"), Project("Movido", TempFiles.Blend("BLENDER_v293"))));
+        var (project, missing, moved) = (main.Versions[0].Projects[0], main.Versions[0].Projects[1], main.Versions[1].Projects[0]);
         Assert.False(main.Open.CanExecute(missing));
         Assert.True(main.Open.CanExecute(project));
         Assert.Equal("2.93", project.SavedVersionLabel);
+
+        main.Open.Execute(moved);
+        Assert.Null(moved.LastOpened);
 
         main.Open.Execute(project);
 
