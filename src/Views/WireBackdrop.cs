@@ -178,9 +178,8 @@ public sealed class WireBackdrop : Grid
         }
         var seconds = _clock.Elapsed.TotalSeconds;
         var angle = seconds / TurnSeconds * 360 % 360;
-        var buffers = (_accum, _pixels, _width, _height);
         _rendering = true;
-        var (accum, pixels, w, h) = (buffers._accum, buffers._pixels, buffers._width, buffers._height);
+        var (accum, pixels, w, h) = (_accum, _pixels, _width, _height);
         _ = Task.Run(() => Rasterize(accum, pixels, w, h, angle)).ContinueWith(_ => Dispatcher.BeginInvoke(() =>
         {
             _rendering = false;
