@@ -302,7 +302,7 @@ public sealed class WireBackdrop : Grid
             Animate(Scale, ScaleTransform.ScaleXProperty, 1, 1.18, _breath);
             Animate(Scale, ScaleTransform.ScaleYProperty, 1, 1.18, _breath);
             Animate(Drift, TranslateTransform.XProperty, -0.12, 0.12, _driftX);
-            Animate(Drift, TranslateTransform.YProperty, -0.10, LampLow, _driftY);
+            Animate(Drift, TranslateTransform.YProperty, -0.10, 0.10, _driftY);
             Animate(Shape, UIElement.OpacityProperty, LampLow, LampHigh, _intensity);
         }
 
