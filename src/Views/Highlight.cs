@@ -57,7 +57,7 @@ public static class Highlight
         block.Inlines.Add(hit);
         if (start + length < text.Length)
         {
-            block.Inlines.Add(new Run(text.Substring(start + length, text.Length - (start + length))));
+            block.Inlines.Add(new Run(text.Substring(start + length)));
         }
     }
 }
